@@ -8,7 +8,7 @@ internal static class ZipFileHelper
 	/// Returns null when the archive has no entry at this path, so callers must treat null as "not
 	/// saved" rather than as an empty object.
 	/// </summary>
-	public static T Load<T>(ZipFile zip, string path) where T : class
+	public static T Load<T>(this ZipFile zip, string path) where T : class
 	{
 		if (!zip.ContainsEntry(path))
 		{
@@ -47,7 +47,7 @@ internal static class ZipFileHelper
 		memoryStream.Close();
 	}
 
-	public static void Save<T>(ZipFile zip, string path, T obj) where T : class
+	public static void Save<T>(this ZipFile zip, string path, T obj) where T : class
 	{
 		MemoryStream memoryStream = new MemoryStream();
 		StreamWriter streamWriter = new StreamWriter(memoryStream);
