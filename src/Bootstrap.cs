@@ -106,11 +106,11 @@ public class Bootstrap : MonoBehaviour
 			var targets = FindObjectsOfType<Interactable>();
 			foreach (var i in targets)
 			{
-				// Outside the first setup, interactables in build index 0 are skipped so their
-				// init dialogs run only once.
+				// Outside the first setup, interactables in the Bootstrap scene (build index 2) are
+				// skipped so their init dialogs run only once.
 				if (!initBootstrap)
 				{
-					if (i.gameObject.scene.buildIndex == 0)
+					if (i.gameObject.scene.buildIndex == 2)
 						continue;
 				}
 				_inkController.StartDialog(i.gameObject.name + ".init");

@@ -23,8 +23,7 @@ public class PersistPosition : MonoBehaviour, IPersistent
         {
             x = v.x;
             y = v.y;
-            // z is taken from y, matching the depth rule where z equals y.
-            z = v.y;
+            z = v.z;
         }
 
         public Vector3 ToVector3()
