@@ -162,6 +162,9 @@ internal static class Host
         var player = Object.FindObjectOfType<PlayerController>();
         if (player)
             Console.WriteLine($"hero: position {player.transform.position} scale {player.transform.localScale.x:0.00} facing {player.Facing} state {player.AnimState}{(player.IsGoose ? " (goose)" : "")}");
+        var things = Object.FindObjectsOfType<Interactable>().Where(i => i.gameObject.scene.buildIndex > 2)
+            .Select(i => i.name + (i.GetComponent<Renderer>().enabled ? " " + (Vector2)i.transform.position : " (hidden)"));
+        if (things.Any()) Console.WriteLine("objects: " + string.Join(", ", things));
         foreach (var display in Object.FindObjectsOfType<DialogDisplay>().Where(d => d.GetComponent<Text>().text.Length > 0))
             Console.WriteLine("dialog: " + Speaker(display) + ": " + display.GetComponent<Text>().text);
         foreach (var choice in VisibleChoices()) Console.WriteLine("choice: " + choice);
@@ -173,10 +176,18 @@ internal static class Host
                 + (inventory.currentItem ? "; held: " + inventory.currentItem.name : ""));
         }
         Console.WriteLine("cursor: " + (Cursor.current ? Cursor.current.name : "default"));
+        var hoveredText = hovered ? hovered.GetComponent<Text>() : null;
+        if (hoveredText) Console.WriteLine("hover: " + hovered.name + (hoveredText.color == Color.red ? " (red)" : ""));
         var menu = Object.FindObjectOfType<ActionMenu>();
         if (menu && menu.transform.localScale != Vector3.zero) Console.WriteLine("action menu: " + (menu.target ? menu.target.name : ""));
         var options = GameObject.FindGameObjectWithTag("OptionsCamera");
-        if (options && options.GetComponent<Camera>().enabled) Console.WriteLine("options: open");
+        if (options && options.GetComponent<Camera>().enabled)
+        {
+            var panel = options.transform.Find("Canvas/OptionsPanel");
+            var rows = panel.Find("FileList/Viewport/Content").Cast<Transform>().Where(r => !Engine.pendingDestroy.Contains(r.gameObject));
+            Console.WriteLine("options: open, name '" + panel.Find("Filename").GetComponent<InputField>().text + "', saves: "
+                + string.Join(", ", rows.Select(r => r.Find("FileName").GetComponent<Text>().text)));
+        }
         var sounds = Object.FindObjectsOfType<AudioSource>().SelectMany(a => a.Playing()).ToList();
         if (sounds.Count > 0) Console.WriteLine("sounds: " + string.Join(", ", sounds));
         var particles = Object.FindObjectsOfType<ParticleSystem>().Where(p => p.isPlaying).Select(p => p.name).ToList();
