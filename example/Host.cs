@@ -163,7 +163,7 @@ internal static class Host
         if (player)
             Console.WriteLine($"hero: position {player.transform.position} scale {player.transform.localScale.x:0.00} facing {player.Facing} state {player.AnimState}{(player.IsGoose ? " (goose)" : "")}");
         var things = Object.FindObjectsOfType<Interactable>().Where(i => i.gameObject.scene.buildIndex > 2)
-            .Select(i => i.name + (i.GetComponent<Renderer>().enabled ? " " + (Vector2)i.transform.position : " (hidden)"));
+            .Select(i => i.name + (i.GetComponent<Renderer>().enabled ? " " + (Vector2)i.transform.position : " (hidden)") + (i is Character c ? " " + c.AnimState : ""));
         if (things.Any()) Console.WriteLine("objects: " + string.Join(", ", things));
         foreach (var display in Object.FindObjectsOfType<DialogDisplay>().Where(d => d.GetComponent<Text>().text.Length > 0))
             Console.WriteLine("dialog: " + Speaker(display) + ": " + display.GetComponent<Text>().text);
@@ -190,6 +190,9 @@ internal static class Host
         }
         var sounds = Object.FindObjectsOfType<AudioSource>().SelectMany(a => a.Playing()).ToList();
         if (sounds.Count > 0) Console.WriteLine("sounds: " + string.Join(", ", sounds));
+        var states = Object.FindObjectsOfType<Animator>().Where(a => a.currentState != null).Select(a => a.name + " " + a.currentState);
+        var animRoot = GameObject.FindGameObjectWithTag("AnimRoot");
+        if (states.Any()) Console.WriteLine("animations: " + string.Join(", ", states) + (animRoot && animRoot.GetComponent<Camera>().enabled ? "; AnimRoot camera on" : ""));
         var particles = Object.FindObjectsOfType<ParticleSystem>().Where(p => p.isPlaying).Select(p => p.name).ToList();
         if (particles.Count > 0) Console.WriteLine("particles: " + string.Join(", ", particles));
     }

@@ -180,7 +180,7 @@ internal static class Scenes
         var player = Sprite<PlayerController>("Player", null, 0, 0, 0, 1, 2);
         player.gameObject.tag = "Player";
         Add<Animator>(player.gameObject);
-        player.Speed = 0.1f;
+        player.Speed = 0.05f;
         player.footsteps = Add<AudioSource>(player.gameObject, a => { a.clip = Clip("footsteps"); a.loop = true; });
         player.cursorTexture = talk;
         Serialized(player, "_DialogPosition", new Vector2(0, 1.5f));

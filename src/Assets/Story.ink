@@ -13,6 +13,7 @@ VAR playerGoose = 0
 # A fox, fast asleep.
 = use
 ~ WalkTo("Fox")
+# Psst, fox!
 Fox # Zzz...
 = talk
 Fox # What do you want?
