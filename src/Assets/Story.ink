@@ -27,8 +27,8 @@ Fox # I am the fox of this village.
 ~ Cutscene("Brawl")
 Fox # Have at you!
 = bye
-~ GoToState("Fox", "Special")
 Fox # Then let me sleep.
+~ GoToState("Fox", "Special")
 = item_Key
 # Here, a key for you.
 ~ Drop("Key")
@@ -79,8 +79,8 @@ Fox # Thank you kindly.
 = init
 Owl # Who goes there?
 = look
+~ Wait(4)
 # An owl. Let me wait and see.
-~ Wait(1)
 # It blinks.
 = talk
 ~ PlayDialog("owl")
