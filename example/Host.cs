@@ -142,7 +142,7 @@ internal static class Host
         var reason = Hidden(go);
         if (reason != null) { Console.WriteLine("refused: " + reason); return; }
         Input.mouseDown = true;
-        var data = new PointerEventData { position = Input.mousePosition };
+        var data = new PointerEventData();
         foreach (var handler in Handlers<IPointerClickHandler>(go)) handler.OnPointerClick(data);
     }
 

@@ -11,13 +11,11 @@ namespace Ink.Runtime
     public class Choice
     {
         public readonly string text;
-        public readonly int index;
         internal readonly string target;
 
-        internal Choice(string text, int index, string target)
+        internal Choice(string text, string target)
         {
             this.text = text;
-            this.index = index;
             this.target = target;
         }
     }
@@ -60,7 +58,7 @@ namespace Ink.Runtime
             ended = s.Ended;
             chosen = s.Chosen;
             choices.Clear();
-            foreach (string[] c in s.Choices ?? new List<string[]>()) choices.Add(new Choice(c[0], choices.Count, c[1]));
+            foreach (string[] c in s.Choices ?? new List<string[]>()) choices.Add(new Choice(c[0], c[1]));
             Refill(visits, s.Visits);
             Refill(variables.values, s.Variables);
         }
@@ -201,7 +199,7 @@ namespace Ink.Runtime
                 else if (lines[state.index].kind != 'C') return;
                 else
                     for (int i = state.index; i < lines.Count && lines[i].kind == 'C'; i++)
-                        state.choices.Add(new Choice(lines[i].text, state.choices.Count, lines[i].target));
+                        state.choices.Add(new Choice(lines[i].text, lines[i].target));
             }
         }
 

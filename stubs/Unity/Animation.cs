@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -86,17 +85,8 @@ namespace UnityEngine
         // Like Unity's animation events: call the method on every component of this GameObject that has it.
         void Fire(string method, int? arg)
         {
-            var types = arg.HasValue ? new[] { typeof(int) } : Type.EmptyTypes;
-            object[] args = arg.HasValue ? new object[] { arg.Value } : null;
             foreach (var c in gameObject.GetComponents<Component>())
-                for (var t = c.GetType(); t != null; t = t.BaseType)
-                {
-                    var m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, types, null);
-                    if (m == null) continue;
-                    try { m.Invoke(c, args); }
-                    catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
-                    break;
-                }
+                if (arg.HasValue) Engine.Call(c, method, arg.Value); else Engine.Call(c, method);
         }
     }
 

@@ -211,7 +211,6 @@ namespace UnityEngine
     {
         public static float deltaTime => 0.02f;
         public static float fixedDeltaTime => 0.02f;
-        internal static float time;
     }
 
     public static class Debug
@@ -247,7 +246,6 @@ namespace UnityEngine
             Input.EndFrame();
             Cursor.current = null;
             Application.quitting = false;
-            Time.time = 0;
         }
 
         internal static IEnumerable<Component> Live() => components.Where(c => !c.destroyed && c.gameObject.live).ToList();
@@ -392,7 +390,6 @@ namespace UnityEngine
             foreach (var o in pendingDestroy.ToList()) DestroyNow(o);
             pendingDestroy.Clear();
             Input.EndFrame();
-            Time.time += Time.deltaTime;
         }
     }
 }
