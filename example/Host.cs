@@ -59,7 +59,7 @@ internal static class Host
     /// <summary>Runs one command line and then one frame (wait: several); false ends the loop.</summary>
     internal static bool Run(string line)
     {
-        var words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        var words = line.Split('#')[0].Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return true;
         string rest = words.Length > 1 ? words[1].Trim() : "";
         switch (words[0])
@@ -73,8 +73,8 @@ internal static class Host
                 if (field == null) Console.WriteLine("no input field " + parts[0]);
                 else field.text = parts.Length > 1 ? parts[1] : "";
                 break;
-            case "wait":
-                int frames = (int)Math.Round(float.Parse(rest, CultureInfo.InvariantCulture) * 50);
+            case "wait" when float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds):
+                int frames = (int)Math.Round(seconds * 50);
                 for (int i = 1; i < frames && !quitting; i++) Frame();
                 break;
             case "show": Show(); break;
@@ -127,6 +127,7 @@ internal static class Host
     static void Click(string target)
     {
         GameObject go;
+        Input.mouseDown = true;
         var xy = target.Split(' ');
         if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var x)
             && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var y))
@@ -141,7 +142,6 @@ internal static class Host
         else if (Camera.main) Input.mousePosition = Camera.main.WorldToScreenPoint(go.transform.position);
         var reason = Hidden(go);
         if (reason != null) { Console.WriteLine("refused: " + reason); return; }
-        Input.mouseDown = true;
         var data = new PointerEventData();
         foreach (var handler in Handlers<IPointerClickHandler>(go)) handler.OnPointerClick(data);
     }
@@ -159,6 +159,7 @@ internal static class Host
     static void Show()
     {
         Console.WriteLine("scenes: " + string.Join(", ", Engine.scenes.Where(s => s.buildIndex >= 0).Select(s => s.name + " (" + s.buildIndex + ")")));
+        if (Camera.main) Console.WriteLine("camera: " + (Vector2)Camera.main.transform.position);
         var player = Object.FindObjectOfType<PlayerController>();
         if (player)
             Console.WriteLine($"hero: position {player.transform.position} scale {player.transform.localScale.x:0.00} facing {player.Facing} state {player.AnimState}{(player.IsGoose ? " (goose)" : "")}");

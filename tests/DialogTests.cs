@@ -66,7 +66,7 @@ public class DialogTests : GameTest
         Assert.Equal(Vector3.zero, Named("Choice0").transform.localScale);
         Assert.Equal(-32, Named("Panel").GetComponent<RectTransform>().offsetMax.y);
         Assert.Contains("Player: Who are you?", Run("click Choice1"));
-        Assert.Contains("Fox: I am the fox of this village.", Run("wait 0.5", "click PlayerDialog", "wait 0.1"));
+        Assert.Contains("Fox: I am the fox of this village.", Run("wait 0.5", "click 0 0", "wait 0.1"));
 
         Run("wait 3");
         Assert.True(Inventory.visible);
