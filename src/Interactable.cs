@@ -140,7 +140,7 @@ public class Interactable : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
             collider.enabled = false;
         }
 
-        // Child renderers are hidden too, but Show re-enables only this object's own renderer.
+        // Child renderers are hidden too, and Show enables them again.
         foreach (var r in GetComponentsInChildren<Renderer>())
         {
             if (r)
@@ -168,6 +168,14 @@ public class Interactable : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
         if (collider)
         {
             collider.enabled = true;
+        }
+
+        foreach (var r in GetComponentsInChildren<Renderer>())
+        {
+            if (r)
+            {
+                r.enabled = true;
+            }
         }
     }
 }

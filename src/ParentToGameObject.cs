@@ -67,6 +67,11 @@ public class ParentToGameObject : MonoBehaviour {
         Canvas parentCanvas = GetComponentInParent<Canvas>();
         _canvasRectTransform = parentCanvas.GetComponent<RectTransform>();
         _rectTransform = GetComponent<RectTransform>();
+        // A target set in the scene skips the setter, so its camera is picked here.
+        if (_parent)
+        {
+            parent = _parent;
+        }
 	}
 	
 	// Update is called once per frame

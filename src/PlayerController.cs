@@ -55,6 +55,8 @@ public class PlayerController : Character
     {
         __currentStep = null;
         _floor = null;
+        // A walk cut short by the scene change never arrives, so its footsteps fade here.
+        footstepsFade = -4.0f;
     }
 
     // Use this for initialization
@@ -132,7 +134,8 @@ public class PlayerController : Character
             // Clicked at point outside than defined in navigation map. Project ray to map collider backwards and use it
             // as target point for character
             Vector2 clickedPoint = clicked;
-            // First cast vertically back toward the hero, then horizontally, against layer 8 only.
+            // First cast vertically back toward the hero, then horizontally, then straight at the hero,
+            // against layer 8 only.
             Vector2 direction = new Vector2(0, transform.position.y - clicked.y);
             Vector2 horizontalDirection = new Vector2(transform.position.x - clicked.x, 0);
             const int LAYER_INVISIBLE = 1 << 8;
@@ -140,6 +143,10 @@ public class PlayerController : Character
             if (ray.collider == null)
             {
                 ray = Physics2D.Raycast(clickedPoint, horizontalDirection, float.MaxValue, LAYER_INVISIBLE);
+            }
+            if (ray.collider == null)
+            {
+                ray = Physics2D.Raycast(clickedPoint, (Vector2)transform.position - clickedPoint, float.MaxValue, LAYER_INVISIBLE);
             }
             
             // Step 0.01 back along the normal so the target lies just inside the hit collider

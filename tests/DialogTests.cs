@@ -85,6 +85,8 @@ public class DialogTests : GameTest
 
         Run("wait 3");
         Ink.effectSource.PlayOneShot(Clip("owl"));
+        var glint = new GameObject("Glint").AddComponent<SpriteRenderer>();
+        glint.transform.SetParent(VillageKey.transform, false);
         Run("click Key", "click Use");
         Assert.Equal(new[] { "owl", "thud" }, Ink.effectSource.Playing());
         Assert.True(Inventory.IsInInventory("Key"));
@@ -96,7 +98,7 @@ public class DialogTests : GameTest
         Run("wait 3", "click Key", "click Use", "click Fox", "wait 6");
         Assert.False(Inventory.IsInInventory("Key"));
         Run("click Rock", "click Talk");
-        Assert.True(VillageKey.enabled);
+        Assert.True(VillageKey.enabled && glint.enabled);
         Assert.False(Inventory.IsInInventory("Key"));
         Assert.Equal(1, Ink.GetVariableState("playerGoose"));
         Assert.Contains("Player: Another bite", Run("wait 3", "click Apple", "click Use"));

@@ -28,6 +28,10 @@ public class SaveTests : GameTest
         Assert.Equal(-4.5f, RockY, 3);
         Assert.Equal(FaceDirection.Left, hero.Facing);
         Assert.Equal(1, One<InkController>().VisitCountAt("Gate.use"));
+
+        // Clicked mid-walk, the Gate ends the walk and its footsteps.
+        Run("wait 3", "click -6 -3", "wait 1", "click Gate", "wait 3");
+        Assert.Equal((ActorAnimState.Idle, false), (hero.AnimState, hero.footsteps.isPlaying));
     }
 
     [Fact]

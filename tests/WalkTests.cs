@@ -48,10 +48,11 @@ public class WalkTests : GameTest
         Assert.Equal(0f, steps.volume);
     }
 
-    /// <summary>Off the floor: the ray back toward the hero (vertical, else horizontal) finds the edge.</summary>
+    /// <summary>Off the floor: the ray back toward the hero (vertical, else horizontal, else straight) finds the edge.</summary>
     [Theory]
     [InlineData("0 2", 0, -2.51f, 0.001f)]          // above the square: down onto its top edge
     [InlineData("-9.5 -4", -8.99f, -4, 0.001f)]     // beside the floor: the vertical ray misses
+    [InlineData("-9.5 -5", -8.625f, -4.49f, 0.001f)] // below and beside: the ray straight at the hero
     public void ClickOffTheFloorWalksToItsEdge(string click, float x, float y, float within)
     {
         StartGame();
