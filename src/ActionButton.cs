@@ -51,15 +51,15 @@ public class ActionButton : MonoBehaviour
 			return;
 		}
 
-		// While an inventory item is held, the cursor and highlight stay as they are, so the item
-		// cursor is not reset on exit.
+		text.color = originalColour;
+
+		// While an inventory item is held, the cursor stays as it is, so the item cursor is not
+		// reset on exit.
 		if (_inventoryController.currentItem != null)
 		{
 			return;
 		}
 
 		Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
-		
-		text.color = originalColour;
 	}
 }

@@ -25,6 +25,7 @@ public class InkController : MonoBehaviour, IPersistent {
     
     bool wasInventoryVisible;
     bool shouldContinue;
+    bool inDialog;
 
     Interactable defaultTarget;
 
@@ -183,6 +184,7 @@ public class InkController : MonoBehaviour, IPersistent {
 
 		// Blocks clicks on the world while the dialog runs; EndStory turns this back on.
 		Camera.main.GetComponent<Physics2DRaycaster> ().enabled = false;
+		inDialog = true;
 
 		// Clear any existing dialog
 		playerDialog.Clear ();
@@ -191,13 +193,12 @@ public class InkController : MonoBehaviour, IPersistent {
 		// Remembers the speaker set by the caller so lines without a "name#" prefix go back to it.
 		defaultTarget = target.parent;
 
-		// Start the story going
-		AdvanceStory ();
-
-		// Read after AdvanceStory, so if the story ends at once, EndStory restores the old value
-		// and this line then hides the inventory.
+		// Read before AdvanceStory, so if the story ends at once, EndStory restores this value.
 		wasInventoryVisible = GameController.instance.GetComponent<InventoryController>().visible;
 		GameController.instance.GetComponent<InventoryController>().visible = false;
+
+		// Start the story going
+		AdvanceStory ();
 
         return true;
 	}
@@ -354,13 +355,14 @@ public class InkController : MonoBehaviour, IPersistent {
 		// point.
 		Bootstrap.instance.storyState = story.state.ToJson();
 		Camera.main.GetComponent<Physics2DRaycaster>().enabled = true;
+		inDialog = false;
 
 		GameController.instance.GetComponent<InventoryController>().visible = wasInventoryVisible;
 	}
 
 	public bool IsInDialog()
 	{
-		return story != null;
+		return inDialog;
 	}
 
 	#region Serialization
