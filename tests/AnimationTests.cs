@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 14-15: the animation helpers and the hover texts.</summary>
+/// <summary>The animation helpers and the hover texts.</summary>
 public class AnimationTests : GameTest
 {
     [Fact]

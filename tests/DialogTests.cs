@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 4-6: interacting, dialog, and the story functions.</summary>
+/// <summary>Interacting, dialog, and the story functions.</summary>
 public class DialogTests : GameTest
 {
     static InkController Ink => One<InkController>();

@@ -4,7 +4,7 @@ using Ionic.Zip;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 10-13: scene change, save, load, options and the save list.</summary>
+/// <summary>Scene change, save, load, options and the save list.</summary>
 public class SaveTests : GameTest
 {
     static float RockY => Named("Rock").transform.position.y;

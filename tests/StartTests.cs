@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 1-3: the main menu, the intro, and the game start.</summary>
+/// <summary>The main menu, the intro, and the game start.</summary>
 public class StartTests : GameTest
 {
     [Fact]

@@ -6,7 +6,7 @@ using Ionic.Zip;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 7-9: walking, camera, inventory; issue 2: paths over the floor and the save archive.</summary>
+/// <summary>Walking, camera, inventory, paths over the floor and the save archive.</summary>
 public class WalkTests : GameTest
 {
     static PlayerController Hero => One<PlayerController>();
