@@ -38,7 +38,7 @@ public class Bootstrap : MonoBehaviour
 			UpdateState();
 		}
 
-		bool initInteractibles = false;
+		bool initInteractables = false;
 		
 		// The scene is only reloaded when it changes or no location is given, so a load from a
 		// save always reloads even the same scene.
@@ -50,18 +50,18 @@ public class Bootstrap : MonoBehaviour
 			sceneName = name;
 			SceneManager.LoadScene(sceneName, LoadSceneMode.Additive);
 
-			initInteractibles = true;
+			initInteractables = true;
 		}
 
-		StartCoroutine(OnSceneLoaded(location, initInteractibles));
+		StartCoroutine(OnSceneLoaded(location, initInteractables));
 	}
 
-	IEnumerator OnSceneLoaded(string location, bool initInteractibles)
+	IEnumerator OnSceneLoaded(string location, bool initInteractables)
 	{
 		// Waits one frame so the additively loaded scene's objects exist before state is restored
 		// and start positions are searched.
 		yield return 0;
-		SetupAfterLoad(location, initInteractibles);
+		SetupAfterLoad(location, initInteractables);
 	}
 
 	void Start()
@@ -80,7 +80,7 @@ public class Bootstrap : MonoBehaviour
 		}
 	}
 	
-	void SetupAfterLoad (string location, bool initInteractibles, bool initBootstrap = false)
+	void SetupAfterLoad (string location, bool initInteractables, bool initBootstrap = false)
 	{
 		// Clearing the flag here lets LoadScene accept new requests again; until then further
 		// calls are ignored.
@@ -101,7 +101,7 @@ public class Bootstrap : MonoBehaviour
 			player.UpdateScale();
 		}
 
-		if (initInteractibles)
+		if (initInteractables)
 		{
 			var targets = FindObjectsOfType<Interactable>();
 			foreach (var i in targets)

@@ -66,13 +66,13 @@ public class NavigationMap : MonoBehaviour, ISerializationCallbackReceiver
 
                 // First test the new polygon's vertices against the existing one, then the
                 // reverse, so containment either way counts as overlap.
-                IEnumerable<Vector2> crossbonesPoints = newColliderPath.Where(p => existingCollider.OverlapPoint(p));
-                if (!crossbonesPoints.Any())
+                IEnumerable<Vector2> overlapPoints = newColliderPath.Where(p => existingCollider.OverlapPoint(p));
+                if (!overlapPoints.Any())
                 {
-                    crossbonesPoints = existingColliderPath.Where(p => newCollider.OverlapPoint(p));
+                    overlapPoints = existingColliderPath.Where(p => newCollider.OverlapPoint(p));
                 }
 
-                if (crossbonesPoints.Any())
+                if (overlapPoints.Any())
                 {
                     // Single relies on each collider belonging to exactly one polygon.
                     NavPolygon e = _polygons.Single(x => x.Collider == existingCollider);

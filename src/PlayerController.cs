@@ -17,7 +17,7 @@ public class PlayerController : Character
     /// Waypoints carry z equal to y, so lower objects draw in front.
     /// </summary>
     private Queue<Vector3> _steps;
-    private Vector3? __currentStep;
+    private Vector3? _currentStep;
 
     private PathFinder _pathFinder = new PathFinder();
 
@@ -53,7 +53,7 @@ public class PlayerController : Character
 
     void OnSceneUnloading()
     {
-        __currentStep = null;
+        _currentStep = null;
         _floor = null;
         // A walk cut short by the scene change never arrives, so its footsteps fade here.
         footstepsFade = -4.0f;
@@ -85,7 +85,7 @@ public class PlayerController : Character
 
         // Setting the current step to the present position makes FixedUpdate treat the hero as
         // arrived.
-        __currentStep = transform.position;
+        _currentStep = transform.position;
         if (_inkController != null)
         {
             IsGoose = _inkController.GetVariableState("playerGoose") > 0;
@@ -163,9 +163,9 @@ public class PlayerController : Character
             _steps.Enqueue(new Vector3(pt.x, pt.y, pt.y));
         }
         // Dequeue throws if the path finder returned no steps.
-        __currentStep = _steps.Dequeue();
+        _currentStep = _steps.Dequeue();
 
-        UpdateSpriteFacing(__currentStep.Value);
+        UpdateSpriteFacing(_currentStep.Value);
 
         footstepsFade = 0.0f;
         footsteps.volume = 1.0f;
@@ -191,7 +191,7 @@ public class PlayerController : Character
 	        }
 	    }
 
-        if (!__currentStep.HasValue)
+        if (!_currentStep.HasValue)
         {
             return;
         }
@@ -201,7 +201,7 @@ public class PlayerController : Character
             return;
         }
 
-        Vector3 currentStep = __currentStep.Value;
+        Vector3 currentStep = _currentStep.Value;
 
         if (transform.position != currentStep)
         {
@@ -210,10 +210,10 @@ public class PlayerController : Character
                 AnimState = ActorAnimState.Walk;
             }
 
-            var angle = currentStep - transform.position;
+            var direction = currentStep - transform.position;
 
             // Speed is distance per fixed step, not per second.
-            var newPosition = transform.position + angle.normalized * Speed;
+            var newPosition = transform.position + direction.normalized * Speed;
             // Snap to the waypoint when within one step so the position matches exactly and the
             // inequality above ends.
             if ((currentStep - newPosition).magnitude <= Speed)
@@ -227,8 +227,8 @@ public class PlayerController : Character
         }
         else if (_steps.Count > 0)
         {
-            __currentStep = _steps.Dequeue();
-            UpdateSpriteFacing(__currentStep.Value);
+            _currentStep = _steps.Dequeue();
+            UpdateSpriteFacing(_currentStep.Value);
         }
         else
         {
@@ -243,7 +243,7 @@ public class PlayerController : Character
             {
                 // Clears the step before invoking so the callback can start a new walk; the
                 // handler is one-shot.
-                __currentStep = null;
+                _currentStep = null;
                 OnArrived();
                 OnArrived = null;
             }
@@ -274,6 +274,6 @@ public class PlayerController : Character
 
     public void Stop()
     {
-        __currentStep = null;
+        _currentStep = null;
     }
 }

@@ -11,11 +11,11 @@ namespace Assets.Scripts.Utilities
         /// Returns from, polygon crossing points and to, picking the shortest total length over all
         /// routes.
         /// </summary>
-        public Queue<Vector2> FindShortest(NavigationMap _floor, Vector2 from, Vector2 to)
+        public Queue<Vector2> FindShortest(NavigationMap floor, Vector2 from, Vector2 to)
         {
             var stepQueue = new Queue<Vector2>();
-            NavPolygon[] origins = _floor.GetNavPolygonsByPoint(from).ToArray();
-            NavPolygon[] targetPolygons = _floor.GetNavPolygonsByPoint(to).ToArray();
+            NavPolygon[] origins = floor.GetNavPolygonsByPoint(from).ToArray();
+            NavPolygon[] targetPolygons = floor.GetNavPolygonsByPoint(to).ToArray();
 
             // Off-floor endpoints are only logged; the search then finds no routes and returns an
             // empty queue.
