@@ -27,8 +27,6 @@ public class DialogDisplay : MonoBehaviour
 
 	public static Vector2 GetScreenPosition(Vector2 position, Canvas canvas, RectTransform rt)
 	{
-		Vector2 screenPos;
-
 		float width = canvas.GetComponent<RectTransform>().sizeDelta.x;
 		float height = canvas.GetComponent<RectTransform>().sizeDelta.y;
 
@@ -44,9 +42,7 @@ public class DialogDisplay : MonoBehaviour
 		x = Mathf.Clamp(x, (-width + rt.rect.width) / 2, (width - rt.rect.width) / 2);
 		y = Mathf.Clamp(y, (-height + rt.rect.height) / 2, (height - rt.rect.height) / 2);
 
-		screenPos = new Vector2(x, y);
-
-		return screenPos;
+		return new Vector2(x, y);
 	}
 
 	void Update()

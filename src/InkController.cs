@@ -35,12 +35,11 @@ public class InkController : MonoBehaviour, IPersistent {
     
 	// Use this for initialization
     void Awake () {
-		story = new Ink.Runtime.Story(script.text);
+		story = new Story(script.text);
         // Name lookups use SingleOrDefault, so two Interactables with the same name throw instead
         // of picking one.
         story.BindExternalFunction<string>("WalkTo", name => {
-            var name_ = name;
-            var target = FindObjectsOfType<Interactable>().SingleOrDefault(o => o.name == name_);
+            var target = FindObjectsOfType<Interactable>().SingleOrDefault(o => o.name == name);
             if (target == null) return;
             // Stops the story from advancing until Continue is called again, so a line after
             // WalkTo does not show while the hero is still walking.
@@ -305,32 +304,32 @@ public class InkController : MonoBehaviour, IPersistent {
 			string text = story.Continue().Trim();
 			// A line of the form "speaker # text" splits into two parts; a line with more than one
 			// '#' falls to the default speaker with the raw text.
-			string[] targetTarget = text.Split('#');
+			string[] speakerAndText = text.Split('#');
 
-            if (targetTarget.Length == 2)
+            if (speakerAndText.Length == 2)
             {
                 // An empty speaker, as in "# text", means the hero speaks.
-                if (targetTarget[0].Length == 0)
+                if (speakerAndText[0].Length == 0)
                 {
                     var dialog = GameObject.FindGameObjectWithTag("PlayerDialog").GetComponent<DialogDisplay>();
                     dialog.Display(text.Substring(1).Trim());
                 }
                 else
                 {
-                    var name = targetTarget[0].Trim();
-                    var t = FindObjectsOfType<Interactable>();
-                    foreach (var item in t)
+                    var name = speakerAndText[0].Trim();
+                    var interactables = FindObjectsOfType<Interactable>();
+                    foreach (var interactable in interactables)
                     {
-                        if (item != null && item.name == name)
+                        if (interactable != null && interactable.name == name)
                         {
                             // When no Interactable matches the name, the previous speaker keeps
                             // the line.
-                            target.parent = item;
+                            target.parent = interactable;
                             break;
                         }
                     }
 
-                    target.GetComponent<DialogDisplay>().Display(targetTarget[1].Trim());
+                    target.Display(speakerAndText[1].Trim());
                 }
             } else
             {
@@ -386,7 +385,7 @@ public class InkController : MonoBehaviour, IPersistent {
 
 	#endregion
 
-	#region IPersistent implementation
+	#region Visibility
 
 	public bool visible
 	{

@@ -112,11 +112,11 @@ public class Interactable : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
         }
         else
         {
-            var ams = GameObject.FindGameObjectWithTag("ActionMenu");
-            var am = ams.GetComponent<ActionMenu>();
-            am.Show();
-            am.GetComponent<ActionMenu>().target = this;
-            am.GetComponent<ParentToGameObject>().parent = gameObject;
+            var actionMenuObject = GameObject.FindGameObjectWithTag("ActionMenu");
+            var actionMenu = actionMenuObject.GetComponent<ActionMenu>();
+            actionMenu.Show();
+            actionMenu.target = this;
+            actionMenu.GetComponent<ParentToGameObject>().parent = gameObject;
         }
     }
 

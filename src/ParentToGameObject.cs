@@ -46,12 +46,12 @@ public class ParentToGameObject : MonoBehaviour {
     /// </summary>
     public Vector2 GetScreenPosition()
     {
-        Vector2 screenPosition = _parentCamera.WorldToViewportPoint(parent.transform.position);
+        Vector2 viewportPosition = _parentCamera.WorldToViewportPoint(parent.transform.position);
         // Shift viewport 0..1 to -0.5..0.5 to match a centred anchor; e.g. viewport 0.75 on an 800
         // wide canvas gives 200.
-        screenPosition -= new Vector2(0.5f, 0.5f);
+        viewportPosition -= new Vector2(0.5f, 0.5f);
 
-        var proportionalPosition = screenPosition;
+        var proportionalPosition = viewportPosition;
         proportionalPosition.Scale(_canvasRectTransform.sizeDelta);
 
         var pivotAlignedPosition = new Vector2(
@@ -78,7 +78,7 @@ public class ParentToGameObject : MonoBehaviour {
 	void Update ()
     {
         // Unity's bool conversion also treats a destroyed object as false.
-        if (!(bool)parent)
+        if (!parent)
         {
             return;
         }

@@ -19,14 +19,14 @@ public class SaveList : MonoBehaviour
             Destroy(c.gameObject);
         }
 
-        InputField inputField = transform.parent.transform.Find("Filename").GetComponent<InputField>();
+        InputField inputField = transform.parent.Find("Filename").GetComponent<InputField>();
 
         // Each .save file in the persistent data folder becomes a row named by the file name
         // without extension.
         string[] files = Directory.GetFiles(Application.persistentDataPath, "*.save");
         foreach (var f in files)
         {
-            GameObject o = Instantiate(fileNamePrefab, Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject o = Instantiate(fileNamePrefab, Vector3.zero, Quaternion.identity);
             o.transform.SetParent(content.transform, false);
 
             string saveName = Path.GetFileNameWithoutExtension(f);
